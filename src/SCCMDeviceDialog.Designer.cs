@@ -2,6 +2,11 @@ namespace Galmevik
 {
     partial class SCCMDeviceDialog
     {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
         #region Windows Form Designer generated code
 
         /// <summary>
