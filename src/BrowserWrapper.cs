@@ -8,10 +8,28 @@ namespace Galmevik
     class BrowserWrapper
     {
         private WebBrowser browser;
+        private WebuilibWrap webuilib;
 
         public BrowserWrapper()
         {
             browser = new WebBrowser();
+            //the page reaches the webuilib_plugin, and its callbacks reach the page's script; without it the browser goes on alone
+            try
+            {
+                webuilib = new WebuilibWrap();
+                browser.ObjectForScripting = webuilib.getComObj();
+                webuilib.Invoke += invokeScript;
+            }
+            catch (Exception e)
+            {
+                logging.logMessage(e.Message);
+            }
+        }
+
+        //runs the page's script function of that name on the browser's own thread
+        private Object invokeScript(String method, Object[] args)
+        {
+            return browser.Invoke(new Func<Object>(() => browser.Document.InvokeScript(method, args)));
         }
 
         public Control getBrowser()
