@@ -19,6 +19,7 @@ namespace Galmevik
                 webuilib = new WebuilibWrap();
                 browser.ObjectForScripting = webuilib.getComObj();
                 webuilib.Invoke += invokeScript;
+                browser.Disposed += (sender, e) => webuilib.stopTimer();
             }
             catch (Exception e)
             {

@@ -68,9 +68,8 @@ namespace Galmevik
             //initiate timer
             m_wtimer = new Timer(250);
             // Elapsed runs on a thread-pool thread every 250 ms, starting as soon as the timer is
-            // enabled.
+            // enabled at the end of this constructor, once the webulib_plugin is set up.
             m_wtimer.Elapsed += new ElapsedEventHandler(timer_Elapsed);
-            m_wtimer.Enabled = true;
 
             //the first things to make are testing the path of the webulib_plugin and the signature of the webulib_plugin file and its certificate
             try
@@ -129,6 +128,15 @@ namespace Galmevik
                 logging.logMessage(str);
                 throw new Exception(str);
             }
+
+            //an enabled timer keeps this wrapper alive until stopTimer is called
+            m_wtimer.Enabled = true;
+        }
+
+        //stops the timer when the page no longer uses the webulib_plugin
+        public void stopTimer()
+        {
+            m_wtimer.Dispose();
         }
 
         public object invokeMember(String method, Object[] args)
@@ -218,6 +226,7 @@ namespace Galmevik
                 {
                     //get the path of the webulib_pluign saved in the registry
                     webuilibPath = (string)key.GetValue(null);
+                    key.Close();
                     //check if this path is identical of the path the plugin saves the webulib_plugin
                     if ((webuilibPath != null) && File.Exists(webuilibPath) && (String.Compare(webuilibPath, savedLibFile, StringComparison.OrdinalIgnoreCase) == 0))
                     {

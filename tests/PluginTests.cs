@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using Galmevik;
 using Microsoft.Win32;
 using Xunit;
@@ -43,12 +44,25 @@ public class PluginGuardTests : IDisposable
         return message;
     }
 
+    // A wrapper that the guard refused; the collector finalizes it once nothing keeps it alive.
+    private class Refused : WebuilibWrap
+    {
+        internal static int finalized;
+        ~Refused() { finalized++; }
+    }
+
     [Fact]
     public void RefusesAPluginRegisteredNowhereOrElsewhere()
     {
         String logged;
         Assert.Equal("Unable to check the path of webulib_plugin.dll", Refusal(out logged));
         Assert.Contains("Unable to check the path of webulib_plugin.dll", logged);
+        Thread refusing = new Thread(() => { try { new Refused(); } catch (Exception) { } });
+        refusing.Start();
+        refusing.Join();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        Assert.Equal(1, Refused.finalized);
 
         Register(typeof(WebuilibWrap).Assembly.Location);
         Assert.Equal("Unable to check the path of webulib_plugin.dll", Refusal(out logged));
