@@ -143,7 +143,7 @@ namespace Galmevik
         {
             Type MyType = m_ComObject.GetType();
             // If no subscriber is attached, the call returns null.
-            return (Object)MyType.InvokeMember(method, System.Reflection.BindingFlags.InvokeMethod, null, m_ComObject, args);
+            return MyType.InvokeMember(method, System.Reflection.BindingFlags.InvokeMethod, null, m_ComObject, args);
         }
 
         public void logMessage(String message)
