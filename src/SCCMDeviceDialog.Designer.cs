@@ -23,8 +23,7 @@ namespace Galmevik
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(1000, 750);
             this.browser = new Galmevik.BrowserWrapper();
-            BrowserWrapper bw = this.browser;
-            System.Windows.Forms.Control c = bw.getBrowser();
+            System.Windows.Forms.Control c = this.browser.getBrowser();
             c.Size = this.Size;
             c.Anchor =
                 (System.Windows.Forms.AnchorStyles.Top |
